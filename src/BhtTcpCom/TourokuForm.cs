@@ -556,7 +556,7 @@ namespace BhtTcpCom
                 {
                     i = 30;
                 }
-                EditData.BhtFldCount = i;
+                EditData.BhtFldCount = (short)i;
                 DspEdit();                                // 編集データ表示
                 ChangeFlag = true;
             }

@@ -7,16 +7,6 @@ using TcpCommon;
 using CommitData;
 namespace TcpClient
 {
-    public enum EventStat
-    {
-        None,
-        Connect,
-        Disconnect,
-        Receive,
-        Send,
-        Error
-    };
-
     public partial class TcpClientD : IDisposable
     {
         public Thread tRcvDat;
@@ -1106,7 +1096,13 @@ namespace TcpClient
                }
             }
             TcpDisconnect();
-            DatSocket.Shutdown(SocketShutdown.Both);
+            try
+            {
+                DatSocket.Shutdown(SocketShutdown.Both);
+            }
+            catch(Exception)
+            {
+            }
             DatSocket.Close();
             if (DatSocket != null)
             {

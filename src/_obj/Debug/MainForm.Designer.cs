@@ -32,7 +32,7 @@ namespace BhtTcpCom
 
 		private int SetCount;
 
-		private global::BhtTcpCom.CommitData.CommitDat[] CDat;
+		private global::CommitData.CommitDat[] CDat;
 
 		private bool SetFlag;
 
@@ -480,7 +480,7 @@ namespace BhtTcpCom
 			}
 			if (SaveTypeCB.SelectedIndex == 3)
 			{
-				SetCount = Module1.rj(TmpCdfFile, CDat, SetCount);
+				SetCount = input.CCommitPara.UseCdfRead(TmpCdfFile, CDat, SetCount);
 			}
 			SetFlag = true;
 			DspSaveType(SaveTypeCB.SelectedIndex);
@@ -517,7 +517,7 @@ namespace BhtTcpCom
 			catch (global::System.Exception)
 			{
 			}
-			Module1.rk(TmpCdfFile, CDat, SetCount);
+			input.CCommitPara.CdfWrite(TmpCdfFile, CDat, SetCount);
 			try
 			{
 				rkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(BhtTcpComCSubKey, writable: true);
