@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using BhtTcpCom;
 
@@ -45,20 +46,30 @@ namespace BhtTcpCom.Tests
 
         public string Log
         {
-            get { return File.Exists(WorkFolder + "BhtTcpCom.log") ? File.ReadAllText(WorkFolder + "BhtTcpCom.log") : ""; }
+            get
+            {
+                if (!File.Exists(WorkFolder + "BhtTcpCom.log"))
+                {
+                    return "";
+                }
+                using (StreamReader r = new StreamReader(new FileStream(WorkFolder + "BhtTcpCom.log", FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                {
+                    return r.ReadToEnd();
+                }
+            }
         }
 
         /// <summary>
-        /// Waits until the log holds a line with this code for this file (the save thread runs about 0.5 s later)
+        /// Waits until the log holds that many dated lines "yyyy/MM/dd HH:mm:ss,entry" (the save thread runs about 0.5 s later)
         /// </summary>
-        public void WaitLog(int code, string file)
+        public void WaitLog(string entry, int times = 1)
         {
-            string entry = "," + code.ToString("d4") + ",0001," + file + ",";
-            for (int i = 0; i < 100 && !Log.Contains(entry); i++)
+            Regex line = new Regex(@"^\d{4}/\d\d/\d\d \d\d:\d\d:\d\d," + Regex.Escape(entry), RegexOptions.Multiline);
+            for (int i = 0; i < 100 && line.Matches(Log).Count < times; i++)
             {
                 Thread.Sleep(100);
             }
-            if (!Log.Contains(entry))
+            if (line.Matches(Log).Count < times)
             {
                 throw new TimeoutException("no log line " + entry + " in:\n" + Log);
             }
