@@ -15,16 +15,19 @@ namespace BhtTcpCom.Tests
     /// </summary>
     public class ListenerFixture : IDisposable
     {
+        public string Dir;
         public string SaveFolder;
         public string WorkFolder;
         public int Port;
         public TcpIpListener Listener;
+        public CommitData.CommitDat[] CDat = new CommitData.CommitDat[20];
+        public int SetCount;
 
         public ListenerFixture()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "BhtTcpComTest" + Guid.NewGuid().ToString("N"));
-            SaveFolder = Path.Combine(dir, "save") + "\\";
-            WorkFolder = Path.Combine(dir, "work") + "\\";
+            Dir = Path.Combine(Path.GetTempPath(), "BhtTcpComTest" + Guid.NewGuid().ToString("N"));
+            SaveFolder = Path.Combine(Dir, "save") + "\\";
+            WorkFolder = Path.Combine(Dir, "work") + "\\";
             Directory.CreateDirectory(SaveFolder);
             Directory.CreateDirectory(WorkFolder);
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
@@ -39,8 +42,8 @@ namespace BhtTcpCom.Tests
             Listener.SaveType = saveType;
             Listener.SaveFolder = SaveFolder;
             Listener.SaveEc = saveEc ?? Encoding.GetEncoding("shift-jis");
-            Listener.SetCount = 0;
-            Listener.CDat = new CommitData.CommitDat[20];
+            Listener.SetCount = SetCount;
+            Listener.CDat = CDat;
             Listener.Start();
         }
 
