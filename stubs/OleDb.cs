@@ -19,16 +19,8 @@ namespace System.Data.OleDb
 
         public void Open()
         {
-            string source = "";
-            foreach (string part in ConnectionString.Split(';'))
-            {
-                string[] kv = part.Split(new char[] { '=' }, 2);
-                if (kv.Length == 2 && kv[0].Trim().Equals("Data Source", StringComparison.OrdinalIgnoreCase))
-                {
-                    source = kv[1].Trim();
-                }
-            }
-            Sqlite = new SqliteConnection("Data Source=" + source + ";FailIfMissing=True");
+            Common.DbConnectionStringBuilder builder = new Common.DbConnectionStringBuilder { ConnectionString = ConnectionString };
+            Sqlite = new SqliteConnection("Data Source=" + builder["Data Source"] + ";FailIfMissing=True");
             Sqlite.Open();
         }
 
