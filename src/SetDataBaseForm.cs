@@ -476,10 +476,12 @@ namespace BhtTcpCom
 
                     SetTransLV.Items.RemoveAt(index);
 
+                    CommitData.CommitDat removed = CDat[index];
                     for (int i = index; i < (SetCount - 1); ++i)
                     {
                         CDat[i] = CDat[i + 1];
                     }
+                    CDat[SetCount - 1] = removed;
 
                     --SetCount;
                     if (CDat[SetCount] != null)

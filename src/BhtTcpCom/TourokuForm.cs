@@ -70,7 +70,7 @@ namespace BhtTcpCom
             }
             if(0 <= index && ! string.IsNullOrEmpty(EditData.TableName))
             {
-                TableLB.SelectedIndex = TableLB.Items.IndexOf(EditData.TableName);
+                TableLB.SelectedIndex = Math.Max(0, TableLB.Items.IndexOf(EditData.TableName));
             }
             else
             {
@@ -222,11 +222,11 @@ namespace BhtTcpCom
                 {
                     TFCB[k].Items.Add(reader.GetName(i));
                 }
-                if (EditData.TableFld[k] >= cols)
+                if (EditData.TableFld[Top + k] >= cols)
                 {
-                    EditData.TableFld[k] = (short)(cols - 1);
+                    EditData.TableFld[Top + k] = (short)(cols - 1);
                 }
-                TFCB[k].SelectedIndex = EditData.TableFld[k] + 1;
+                TFCB[k].SelectedIndex = EditData.TableFld[Top + k] + 1;
             }
             reader.Close();
             ChangeFlag = true;
@@ -284,7 +284,7 @@ namespace BhtTcpCom
                 {
                     sp[Top + i] = (short)(-1);
                 }
-                if (EditData.TableFld[Top + i] >= TFCB[i].Items.Count)
+                if (EditData.TableFld[Top + i] >= TFCB[i].Items.Count - 1)
                 {
                     EditData.TableFld[Top + i] = (short)(TFCB[i].Items.Count - 2);
                 }
@@ -331,7 +331,10 @@ namespace BhtTcpCom
             {
                 if (sender.Equals(BhtFileTB))
                 {
-                    ModeCB.Focus();
+                    if (!ModeCB.Focus())
+                    {
+                        BhtFldTB.Focus();
+                    }
                 }
                 else if (sender.Equals(ModeCB))
                 {

@@ -131,6 +131,10 @@ namespace TcpClient
                 Fld = null;
                 RxBuf = null;
                 TxBuf = null;
+                TcpClientEvent.Close();
+                CntSocketEventArg.Dispose();
+                RxSocketEventArg.Dispose();
+                TxSocketEventArg.Dispose();
             }
             else
             {
@@ -378,7 +382,7 @@ namespace TcpClient
             int err;
             string fname = CmdStrB.ToString(8, 14).Trim();
             BhtFile = fname;
-            if (string.IsNullOrEmpty(fname))
+            if (string.IsNullOrEmpty(fname) || fname.IndexOfAny(new char[] { '\\', '/', ':' }) >= 0)
             {
                 return 1002;
             }
@@ -435,7 +439,7 @@ namespace TcpClient
                 return 1002;
             }
             fsr.Close();
-            string Stmp = TmpFileSb.ToString(0, 3).ToUpper();
+            string Stmp = TmpFileSb.ToString(0, Math.Min(3, TmpFileSb.Length)).ToUpper();
             CsvMode = 0;
             if (Stmp == "CSV")
             {
@@ -714,6 +718,7 @@ namespace TcpClient
                 }
                 if (RxBytes < 1)
                 {
+                    err = 9001;
                     break;
                 }
                 Array.Copy(RxBuf, 0, TmpBuf0, t, RxBytes);
@@ -826,7 +831,10 @@ namespace TcpClient
                 }
             }
             Fs.Close();
-            Fs = null;
+            if (err == 0)
+            {
+                Fs = null;
+            }
             return err;
         }
 
@@ -910,6 +918,10 @@ namespace TcpClient
                                 n = 0;
                             }
                         } 
+                        else
+                        {
+                            n = (Smpbuf.Length > 0 && Smpbuf[Smpbuf.Length - 1] == 34) ? 1 : 0;
+                        }
                         if( j >= x)
                         {
                            data = (short)(j - n - x);
@@ -935,7 +947,7 @@ namespace TcpClient
                                 TmpBuf0[fill + idx + k] = (byte)0x20;
                             }
                         }      
-                        x = j + n + 1;
+                        x = j + 1;
                         idx = Fld[i] + idx;
                    }
                    if (ret != 0)

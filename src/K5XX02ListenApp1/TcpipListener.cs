@@ -250,6 +250,7 @@ namespace BhtTcpCom
       if (rkey != null)
       {
         rkey.SetValue("TmpFileSN1", TmpFSN, RegistryValueKind.DWord);
+        rkey.Close();
       }
     }
 
@@ -331,7 +332,6 @@ namespace BhtTcpCom
       ConnectFlg = true;
       while (ConnectFlg)
       {
-        AcceptEvent.Reset();
         TmpSocket = null;
         LsAcceptEventArg.AcceptSocket = null;
         bool onwaiting;
@@ -349,6 +349,7 @@ namespace BhtTcpCom
         if (onwaiting)
         {
           AcceptEvent.WaitOne();
+          AcceptEvent.Reset();
         }
         else
         {
@@ -389,6 +390,9 @@ namespace BhtTcpCom
             {
               TmpSocket.Dispose();
             }
+            BtComm.SocketQueSmp.WaitOne();
+            BtComm.WaitSocketQue.Enqueue(tic);
+            BtComm.SocketQueSmp.Release();
           }
           else
           {
@@ -415,9 +419,16 @@ namespace BhtTcpCom
         {
           if (TmpSocket.Connected)
           {
-            TmpSocket.Send(sds, 4, SocketFlags.None);
-            Thread.Sleep(100);
-            TmpSocket.Shutdown(SocketShutdown.Both);
+            try
+            {
+              TmpSocket.Send(sds, 4, SocketFlags.None);
+              Thread.Sleep(100);
+              TmpSocket.Shutdown(SocketShutdown.Both);
+            }
+            catch (Exception)
+            {
+              // なし
+            }
           }
           TmpSocket.Close();
           if (TmpSocket != null)
@@ -495,6 +506,10 @@ namespace BhtTcpCom
       StreamWriter tmpsw = null;
       int ret;
 
+      if (RFInfo.BhtFile.IndexOfAny(new char[] { '\\', '/', ':' }) >= 0)
+      {
+        return 9106;
+      }
       if (strb.Length > 0)
       {
         strb.Remove(0, strb.Length);
@@ -629,6 +644,7 @@ namespace BhtTcpCom
       {
         tmpBhtFile = RFInfo.BhtFile.Replace('.', '_');
       }
+      tmpBhtFile = "[" + tmpBhtFile.Replace(']', '_') + "]";
 
       try
       {
@@ -697,7 +713,7 @@ namespace BhtTcpCom
             {
               strb.Append(",");
             }
-            strb.Append(tmpdr.GetName(fidx));
+            strb.Append("[" + tmpdr.GetName(fidx) + "]");
             tmpcnt = 1;
           }
         }
@@ -710,7 +726,7 @@ namespace BhtTcpCom
           {
             strb.Append(",");
           }
-          strb.Append(tmpdr.GetName(x));
+          strb.Append("[" + tmpdr.GetName(x) + "]");
           tmpcnt = 1;
         }
       }
@@ -907,7 +923,7 @@ namespace BhtTcpCom
         return 9108;
       }
 
-      tmpBhtFile = RFInfo.BhtFile.Replace('.', '_');
+      tmpBhtFile = RFInfo.BhtFile.Replace('.', '_').Replace(']', '_');
       tmpcmdtxt = "[" + tmpBhtFile + "$]";
 
       try
@@ -921,7 +937,7 @@ namespace BhtTcpCom
         {
           strb.Remove(0, strb.Length);
         }
-        strb.Append("CREATE TABLE " + tmpBhtFile + "(");
+        strb.Append("CREATE TABLE [" + tmpBhtFile + "](");
         for (x = 0; x < RFInfo.FldCnt; x++)
         {
           if (x > 0)
@@ -943,6 +959,7 @@ namespace BhtTcpCom
         }
         catch (Exception)
         {
+          DBcon.Close();
           tmpfs.Close();
           return 9109;
         }
@@ -961,7 +978,7 @@ namespace BhtTcpCom
         {
           strb.Append(",");
         }
-        strb.Append(tmpdr.GetName(x));
+        strb.Append("[" + tmpdr.GetName(x) + "]");
       }
       strb.Append(") VALUES(");
       tmpInsCmd = strb.ToString();

@@ -47,6 +47,18 @@ namespace BhtTcpCom.Tests
             }
         }
 
+        /// <summary>
+        /// The connection and table list MainForm hands the settings dialogs
+        /// </summary>
+        private static OleDbConnection Connect(string db, out DataTable dt)
+        {
+            OleDbConnection cn = new OleDbConnection();
+            cn.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + db + ";Mode=ReadWrite|Share Deny None;Persist Security Info=False";
+            cn.Open();
+            dt = cn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
+            return cn;
+        }
+
         private static CommitDat Setting(string bhtFile, string table, params short[] tableFld)
         {
             CommitDat dat = new CommitDat();
@@ -57,8 +69,10 @@ namespace BhtTcpCom.Tests
             return dat;
         }
 
-        [Fact]
-        public void WithoutSettingTheTableIsNamedAfterTheFileAndCreated()
+        [Theory]
+        [InlineData("DATA.DAT", "DATA_DAT")]
+        [InlineData("DATA-1.DAT", "DATA-1_DAT")]
+        public void WithoutSettingTheTableIsNamedAfterTheFileAndCreated(string file, string table)
         {
             using (ListenerFixture f = new ListenerFixture())
             {
@@ -66,28 +80,30 @@ namespace BhtTcpCom.Tests
                 f.Start(3);
                 using (Terminal t = new Terminal(f.Port))
                 {
-                    Assert.Equal("1000 9000", t.Transfer("STOR", "DATA.DAT", new[] { "ab 12345", "cd 6    " }, 3, 5));
+                    Assert.Equal("1000 9000", t.Transfer("STOR", file, new[] { "ab 12345", "cd 6    " }, 3, 5));
                 }
-                f.WaitLog("9100,0001,DATA.DAT,");
+                f.WaitLog("9100,0001," + file + ",");
                 using (Terminal t = new Terminal(f.Port))
                 {
-                    Assert.Equal("1000 9000", t.Transfer("APPE", "DATA.DAT", new[] { "ef 7    " }, 3, 5));
+                    Assert.Equal("1000 9000", t.Transfer("APPE", file, new[] { "ef 7    " }, 3, 5));
                 }
-                f.WaitLog("9100,0001,DATA.DAT,", 2);
-                Assert.Equal("ab|12345;cd|6;ef|7;", Rows(f.SaveFolder, "SELECT F1, F2 FROM DATA_DAT"));
-                Assert.Contains("F1 TEXT(3),F2 TEXT(5)", Rows(f.SaveFolder, "SELECT sql FROM sqlite_master WHERE name = 'DATA_DAT'"));
+                f.WaitLog("9100,0001," + file + ",", 2);
+                Assert.Equal("ab|12345;cd|6;ef|7;", Rows(f.SaveFolder, "SELECT F1, F2 FROM [" + table + "]"));
+                Assert.Contains("F1 TEXT(3),F2 TEXT(5)", Rows(f.SaveFolder, "SELECT sql FROM sqlite_master WHERE name = '" + table + "'"));
             }
         }
 
-        [Fact]
-        public void WithSettingStorReplacesRowsInTheMappedColumns()
+        [Theory]
+        [InlineData("ZAIKO", "QTY")]
+        [InlineData("ZAIKO 1", "QTY SU")]
+        public void WithSettingStorReplacesRowsInTheMappedColumns(string table, string column)
         {
             using (ListenerFixture f = new ListenerFixture())
             {
-                f.SaveFolder = MakeDb(f.Dir, "CREATE TABLE ZAIKO(CODE TEXT, QTY TEXT, NOTE TEXT)");
-                Exec(f.SaveFolder, "INSERT INTO ZAIKO VALUES('old', '0', 'x')");
+                f.SaveFolder = MakeDb(f.Dir, "CREATE TABLE [" + table + "](CODE TEXT, [" + column + "] TEXT, NOTE TEXT)");
+                Exec(f.SaveFolder, "INSERT INTO [" + table + "] VALUES('old', '0', 'x')");
                 f.CDat[0] = Setting("OTHER.DAT", "OTHER", 0);
-                f.CDat[1] = Setting("ZAIKO.DAT", "ZAIKO", 1, -1, 0);
+                f.CDat[1] = Setting("ZAIKO.DAT", table, 1, -1, 0);
                 f.SetCount = 2;
                 f.Start(3);
                 using (Terminal t = new Terminal(f.Port))
@@ -95,7 +111,7 @@ namespace BhtTcpCom.Tests
                     Assert.Equal("1000 9000", t.Transfer("STOR", "ZAIKO.DAT", new[] { "A01xx12  ", "B02yy7   " }, 3, 2, 4));
                 }
                 f.WaitLog("9100,0001,ZAIKO.DAT,");
-                Assert.Equal("12|A01|;7|B02|;", Rows(f.SaveFolder, "SELECT CODE, QTY, NOTE FROM ZAIKO"));
+                Assert.Equal("12|A01|;7|B02|;", Rows(f.SaveFolder, "SELECT * FROM [" + table + "]"));
             }
         }
 
@@ -104,11 +120,7 @@ namespace BhtTcpCom.Tests
         {
             using (ListenerFixture f = new ListenerFixture())
             {
-                string db = MakeDb(f.Dir, "CREATE TABLE ZAIKO(CODE TEXT, QTY TEXT); CREATE TABLE TANA(A TEXT)");
-                OleDbConnection cn = new OleDbConnection();
-                cn.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + db + ";Mode=ReadWrite|Share Deny None;Persist Security Info=False";
-                cn.Open();
-                DataTable dt = cn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
+                OleDbConnection cn = Connect(MakeDb(f.Dir, "CREATE TABLE ZAIKO(CODE TEXT, QTY TEXT); CREATE TABLE TANA(A TEXT)"), out DataTable dt);
                 CommitDat dat = new CommitDat();
                 TourokuForm form = new TourokuForm(cn, dt, new CommitDat[20], dat, -1);
                 form.Show();
@@ -129,6 +141,29 @@ namespace BhtTcpCom.Tests
                 Assert.Equal("ZAIKO", dat.TableName);
                 Assert.Equal(3, dat.BhtFldCount);
                 Assert.Equal(new short[] { 1, -1, 0, -1 }, dat.TableFld.Take(4));
+            }
+        }
+
+        [Fact]
+        public void TourokuFormKeepsTheMappingAcrossTableSwitchesAndScrolling()
+        {
+            using (ListenerFixture f = new ListenerFixture())
+            {
+                OleDbConnection cn = Connect(MakeDb(f.Dir, "CREATE TABLE BIG(A TEXT, B TEXT, C TEXT); CREATE TABLE SMALL(X TEXT, Y TEXT)"), out DataTable dt);
+                CommitDat dat = Setting("ZAIKO.DAT", "GONE", 0, 1, 2, 0, 1, 2, 0, 1, 2, 0, 1, 2);
+                TourokuForm form = new TourokuForm(cn, dt, new CommitDat[20], dat, 0);
+                form.Show();
+                ListBox tables = (ListBox)form.Controls.Find("TableLB", true)[0];
+                Assert.Equal("BIG", tables.SelectedItem);
+                tables.SelectedIndex = 1;
+                Button down = (Button)form.Controls.Find("DownBtn", true)[0];
+                down.PerformClick();
+                down.PerformClick();
+                tables.SelectedIndex = 0;
+                Assert.Equal("B", ((ComboBox)form.Controls.Find("TFCB10", true)[0]).SelectedItem);
+                form.Dispose();
+                cn.Close();
+                Assert.Equal(new short[] { 0, 1, 1, 0, 1, 1, 0, 1, 1, 0, 1, 1 }, dat.TableFld.Take(12));
             }
         }
     }

@@ -116,6 +116,20 @@ namespace BhtTcpCom.Tests
             socket.Send(Encoding.GetEncoding("shift-jis").GetBytes(text));
         }
 
+        public void ShutdownSend()
+        {
+            socket.Shutdown(SocketShutdown.Send);
+        }
+
+        /// <summary>
+        /// Closes the connection with a reset instead of a FIN
+        /// </summary>
+        public void Reset()
+        {
+            socket.LingerState = new LingerOption(true, 0);
+            socket.Close();
+        }
+
         public byte[] Read(int n)
         {
             byte[] buf = new byte[n];

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace BhtTcpCom.Tests
@@ -74,9 +75,11 @@ namespace BhtTcpCom.Tests
         }
 
         [Theory]
-        [InlineData("FIX 3 5", "ab 12345\r\ncde1 3  \r\n")]
-        [InlineData("CSV 3,5", "\"ab\",\"12345\"\r\ncde,1 3\r\n")]
-        public void RetrSendsTheFileLaidOutByItsFieldFile(string fields, string file)
+        [InlineData("FIX 3 5", "ab 12345\r\ncde1 3  \r\n", "0200030005")]
+        [InlineData("CSV 3,5", "\"ab\",\"12345\"\r\ncde,1 3\r\n", "0200030005")]
+        [InlineData("CSV 3,5", "\"ab\",12345\r\ncde,\"1 3\"\r\n", "0200030005")]
+        [InlineData("8", "ab 12345\r\ncde1 3  \r\n", "010008")]
+        public void RetrSendsTheFileLaidOutByItsFieldFile(string fields, string file, string widths)
         {
             using (ListenerFixture f = new ListenerFixture())
             {
@@ -86,7 +89,7 @@ namespace BhtTcpCom.Tests
                 using (Terminal t = new Terminal(f.Port))
                 {
                     t.Send("RETR0001" + "SEND.DAT".PadRight(14));
-                    Assert.Equal("1000000000020200030005", Encoding.ASCII.GetString(t.Read(256)).TrimEnd('\0'));
+                    Assert.Equal("100000000002" + widths, Encoding.ASCII.GetString(t.Read(256)).TrimEnd('\0'));
                     Assert.Equal("ab 12345cde1 3  ", Encoding.ASCII.GetString(t.Read(16)));
                     t.Send("0000");
                     Assert.Equal("9500", t.Answer());
@@ -114,6 +117,25 @@ namespace BhtTcpCom.Tests
         }
 
         [Fact]
+        public void StorCutShortIsAnErrorAndNotSaved()
+        {
+            using (ListenerFixture f = new ListenerFixture())
+            {
+                f.Start(0);
+                using (Terminal t = new Terminal(f.Port))
+                {
+                    t.Send(Terminal.Command("STOR", "DATA.DAT", 2, 3));
+                    Assert.Equal("1000", t.Answer());
+                    t.Send("ABC");
+                    t.ShutdownSend();
+                    Assert.Equal("9001", t.Answer());
+                }
+                f.WaitLog("9001,0001,DATA.DAT,");
+                Assert.False(File.Exists(f.SaveFolder + "DATA.DAT"));
+            }
+        }
+
+        [Fact]
         public void FreedSlotsServeSixTransfersInARow()
         {
             using (ListenerFixture f = new ListenerFixture())
@@ -128,6 +150,33 @@ namespace BhtTcpCom.Tests
                     }
                 }
                 f.WaitLog("9100,0001,N5.DAT,");
+            }
+        }
+
+        [Fact]
+        public void ListenerServesOnAfterARefusedTerminalResets()
+        {
+            using (ListenerFixture f = new ListenerFixture())
+            {
+                f.Start(0);
+                Terminal[] busy = Enumerable.Range(0, 5).Select(i => new Terminal(f.Port)).ToArray();
+                foreach (Terminal t in busy)
+                {
+                    t.Send("TRFN0001" + new string(' ', 14) + "01");
+                    Assert.Equal("1000", t.Answer());
+                }
+                new Terminal(f.Port).Reset();
+                Thread.Sleep(500);
+                foreach (Terminal t in busy)
+                {
+                    t.Dispose();
+                }
+                f.WaitLog("1001,0001,,", 5);
+                using (Terminal t = new Terminal(f.Port))
+                {
+                    t.Send("TEST0001" + new string(' ', 14));
+                    Assert.Equal("9990", t.Answer());
+                }
             }
         }
 

@@ -474,7 +474,7 @@ namespace BhtTcpCom
 			}
 			if (string.IsNullOrEmpty(TmpCdfFile))
 			{
-				string tempFileName = System.IO.Path.GetTempFileName();
+				string tempFileName = System.IO.Path.GetTempPath();
 				TmpCdfFile = tempFileName;
 				TmpCdfFile = System.IO.Path.GetDirectoryName(tempFileName) + "\\TmpBhtCommitData.cdf";
 			}
@@ -584,9 +584,6 @@ namespace BhtTcpCom
 				}
 				else
 				{
-					StartBtn.Enabled = false;
-					StopBtn.Enabled = true;
-					EndBtn.Enabled = false;
 					switch (保存文字ｺｰﾄﾞCB.SelectedIndex)
 					{
 					case 0:
@@ -622,6 +619,9 @@ namespace BhtTcpCom
 					tcpL.SetCount = SetCount;
 					tcpL.CDat = CDat;
 					tcpL.Start();
+					StartBtn.Enabled = false;
+					StopBtn.Enabled = true;
+					EndBtn.Enabled = false;
 					Text = "データ受信待ち";
 				}
 			}
@@ -812,6 +812,7 @@ namespace BhtTcpCom
 				SdbForm.SetCount = SetCount;
 				SdbForm.ShowDialog();
 				SetCount = SdbForm.SetCount;
+				SdbForm.Dispose();
 				Visible = true;
 			}
 		}
