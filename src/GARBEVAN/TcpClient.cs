@@ -382,7 +382,7 @@ namespace TcpClient
             int err;
             string fname = CmdStrB.ToString(8, 14).Trim();
             BhtFile = fname;
-            if (string.IsNullOrEmpty(fname) || fname.IndexOfAny(new char[] { '\\', '/', ':' }) >= 0)
+            if (string.IsNullOrEmpty(fname) || TcpCom.LeavesFolder(fname))
             {
                 return 1002;
             }

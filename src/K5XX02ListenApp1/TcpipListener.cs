@@ -506,7 +506,7 @@ namespace BhtTcpCom
       StreamWriter tmpsw = null;
       int ret;
 
-      if (RFInfo.BhtFile.IndexOfAny(new char[] { '\\', '/', ':' }) >= 0)
+      if (TcpCom.LeavesFolder(RFInfo.BhtFile))
       {
         return 9106;
       }

@@ -48,6 +48,14 @@ namespace TcpCommon
         }
 
         /// <summary>
+        /// 端末のファイル名がフォルダーの外を指すか(\ / :を含む)
+        /// </summary>
+        public static bool LeavesFolder(string bhtFile)
+        {
+            return bhtFile.IndexOfAny(new char[] { '\\', '/', ':' }) >= 0;
+        }
+
+        /// <summary>
         /// 結果コードのログ
         /// </summary>
         public void SaveLog(int code, string htNo, string bhtFile, string info)
