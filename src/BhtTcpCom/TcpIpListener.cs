@@ -196,15 +196,7 @@ namespace BhtTcpCom
     /// <summary>
     /// 終了処理
     /// </summary>
-    private void sr()
-    {
-      ss();
-    }
-
-    /// <summary>
-    /// 終了処理
-    /// </summary>
-    private void ss()
+    private void ReleaseAll()
     {
       if (ListenerSocket != null)
       {
@@ -278,12 +270,9 @@ namespace BhtTcpCom
     {
       ConnectFlg = false;
       AcceptEvent.Set();
-      if (tListen.IsAlive)
+      while (tListen.IsAlive)
       {
-        do
-        {
-          Thread.Sleep(100);
-        } while (tListen.IsAlive);
+        Thread.Sleep(100);
       }
       try
       {
@@ -296,19 +285,13 @@ namespace BhtTcpCom
       if (ListenerSocket != null)
       {
         ListenerSocket.Close();
-        if (ListenerSocket != null)
-        {
-          ListenerSocket.Dispose();
-        }
+        ListenerSocket.Dispose();
         ListenerSocket = null;
       }
 
-      if (tSaveDat.IsAlive)
+      while (tSaveDat.IsAlive)
       {
-        do
-        {
-          Thread.Sleep(100);
-        } while (tSaveDat.IsAlive);
+        Thread.Sleep(100);
       }
       try
       {
@@ -326,8 +309,8 @@ namespace BhtTcpCom
     /// </summary>
     public void ListenLoop()
     {
-      int tic, yoyaku;
-      byte[] sds = Encoding.UTF8.GetBytes("0000");
+      int slot, delSlot;
+      byte[] busyRes = Encoding.UTF8.GetBytes("0000");
 
       ConnectFlg = true;
       while (ConnectFlg)
@@ -363,35 +346,32 @@ namespace BhtTcpCom
         BtComm.SocketQueSmp.WaitOne();
         if (BtComm.DelSocketQue.Count > 0)
         {
-          yoyaku = BtComm.DelSocketQue.Dequeue();
-          if (TcpC[yoyaku] != null)
+          delSlot = BtComm.DelSocketQue.Dequeue();
+          if (TcpC[delSlot] != null)
           {
-            TcpC[yoyaku].Dispose();
+            TcpC[delSlot].Dispose();
           }
-          TcpC[yoyaku] = null;
-          BtComm.WaitSocketQue.Enqueue(yoyaku);
+          TcpC[delSlot] = null;
+          BtComm.WaitSocketQue.Enqueue(delSlot);
         }
         if (BtComm.WaitSocketQue.Count > 0)
         {
-          tic = BtComm.WaitSocketQue.Dequeue();
+          slot = BtComm.WaitSocketQue.Dequeue();
         }
         else
         {
-          tic = -1;
+          slot = -1;
         }
         BtComm.SocketQueSmp.Release();
 
-        if (tic >= 0)
+        if (slot >= 0)
         {
           if (!TmpSocket.Connected)
           {
             TmpSocket.Close();
-            if (TmpSocket != null)
-            {
-              TmpSocket.Dispose();
-            }
+            TmpSocket.Dispose();
             BtComm.SocketQueSmp.WaitOne();
-            BtComm.WaitSocketQue.Enqueue(tic);
+            BtComm.WaitSocketQue.Enqueue(slot);
             BtComm.SocketQueSmp.Release();
           }
           else
@@ -399,20 +379,20 @@ namespace BhtTcpCom
             TmpSocket.Blocking = true;
             TmpSocket.ReceiveTimeout = 1000;
             TmpSocket.SendTimeout = 1000;
-            TcpC[tic] = new TcpClientD(tic, TmpSocket);
-            TcpC[tic].BtComm = BtComm;
+            TcpC[slot] = new TcpClientD(slot, TmpSocket);
+            TcpC[slot].BtComm = BtComm;
             TmpFSN++;
             if (TmpFSN > 9999999)
             {
               TmpFSN = 1;
             }
-            TcpC[tic].TmpFSN1 = TmpFSN;
-            TcpC[tic].SaveType = SaveType;
-            TcpC[tic].SaveFolder = String.Copy(SaveFolder);
-            TcpC[tic].WorkFolder = String.Copy(WorkFolder);
-            TcpC[tic].SetCount = SetCount;
-            TcpC[tic].CDat = CDat;
-            TcpC[tic].Start();
+            TcpC[slot].TmpFSN1 = TmpFSN;
+            TcpC[slot].SaveType = SaveType;
+            TcpC[slot].SaveFolder = String.Copy(SaveFolder);
+            TcpC[slot].WorkFolder = String.Copy(WorkFolder);
+            TcpC[slot].SetCount = SetCount;
+            TcpC[slot].CDat = CDat;
+            TcpC[slot].Start();
           }
         }
         else
@@ -421,7 +401,7 @@ namespace BhtTcpCom
           {
             try
             {
-              TmpSocket.Send(sds, 4, SocketFlags.None);
+              TmpSocket.Send(busyRes, 4, SocketFlags.None);
               Thread.Sleep(100);
               TmpSocket.Shutdown(SocketShutdown.Both);
             }
@@ -431,40 +411,34 @@ namespace BhtTcpCom
             }
           }
           TmpSocket.Close();
-          if (TmpSocket != null)
-          {
-            TmpSocket.Dispose();
-          }
+          TmpSocket.Dispose();
         }
         
         BtComm.SocketQueSmp.WaitOne();
-        int tic1 = BtComm.DelSocketQue.Count;
-        if (tic1 > 0)
+        int delCount = BtComm.DelSocketQue.Count;
+        if (delCount > 0)
         {
           TmpFSN++;
           if (TmpFSN > 9999999)
           {
             TmpFSN = 1;
           }
-          for (int ix = 0; ix < tic1; ix++)
+          for (int ix = 0; ix < delCount; ix++)
           {
-            tic = BtComm.DelSocketQue.Dequeue();
-            if (TcpC[tic] != null)
+            slot = BtComm.DelSocketQue.Dequeue();
+            if (TcpC[slot] != null)
             {
-              TcpC[tic].Dispose();
+              TcpC[slot].Dispose();
             }
-            TcpC[tic] = null;
-            BtComm.WaitSocketQue.Enqueue(tic);
+            TcpC[slot] = null;
+            BtComm.WaitSocketQue.Enqueue(slot);
           }
         }
         BtComm.SocketQueSmp.Release();
       }
       
       ListenerSocket.Close();
-      if (ListenerSocket != null)
-      {
-        ListenerSocket.Dispose();
-      }
+      ListenerSocket.Dispose();
       ListenerSocket = null;
       
       for (int ix = 0; ix < 5; ix++)
@@ -578,12 +552,9 @@ namespace BhtTcpCom
       DBcon = null;
       tmpcmd = null;
       int movelen, fldtop;
-      string tmpBhtFile, tmpInsCmd;
+      string tmpTable, tmpInsCmd;
       OleDbDataReader tmpdr = null;
-      int x, cXt, fidx;
-      int fldcnt;
-      short FSiz;
-      short[] FSz;
+      int x, fld, fidx;
       int SaveFileCnt;
 
       try
@@ -638,17 +609,17 @@ namespace BhtTcpCom
       x = RFInfo.Index;
       if (x >= 0)
       {
-        tmpBhtFile = CDat[x].TableName;
+        tmpTable = CDat[x].TableName;
       }
       else
       {
-        tmpBhtFile = RFInfo.BhtFile.Replace('.', '_');
+        tmpTable = RFInfo.BhtFile.Replace('.', '_');
       }
-      tmpBhtFile = "[" + tmpBhtFile.Replace(']', '_') + "]";
+      tmpTable = "[" + tmpTable.Replace(']', '_') + "]";
 
       try
       {
-        tmpcmd.CommandText = "SELECT * FROM " + tmpBhtFile;
+        tmpcmd.CommandText = "SELECT * FROM " + tmpTable;
         tmpdr = tmpcmd.ExecuteReader();
       }
       catch (Exception)
@@ -657,7 +628,7 @@ namespace BhtTcpCom
         {
           strb.Remove(0, strb.Length);
         }
-        strb.Append("CREATE TABLE " + tmpBhtFile + "(");
+        strb.Append("CREATE TABLE " + tmpTable + "(");
         for (x = 0; x < RFInfo.FldCnt; x++)
         {
           if (x > 0)
@@ -665,8 +636,7 @@ namespace BhtTcpCom
             strb.Append(",");
           }
           strb.Append("F" + (x + 1));
-          FSiz = RFInfo.Fld[x];
-          strb.Append(" TEXT(" + FSiz + ")");
+          strb.Append(" TEXT(" + RFInfo.Fld[x] + ")");
         }
         strb.Append(")");
         try
@@ -682,7 +652,7 @@ namespace BhtTcpCom
         }
         try
         {
-          tmpcmd.CommandText = "SELECT * FROM " + tmpBhtFile;
+          tmpcmd.CommandText = "SELECT * FROM " + tmpTable;
           tmpdr = tmpcmd.ExecuteReader();
         }
         catch (Exception)
@@ -699,7 +669,7 @@ namespace BhtTcpCom
         strb.Remove(0, strb.Length);
       }
       strb.Append("INSERT INTO ");
-      strb.Append(tmpBhtFile);
+      strb.Append(tmpTable);
       strb.Append("(");
       tmpcnt = 0;
       if (RFInfo.Index >= 0)
@@ -755,7 +725,7 @@ namespace BhtTcpCom
       {
         try
         {
-          tmpcmd.CommandText = "DELETE FROM " + tmpBhtFile;
+          tmpcmd.CommandText = "DELETE FROM " + tmpTable;
           tmpcmd.ExecuteNonQuery();
         }
         catch (Exception)
@@ -768,16 +738,9 @@ namespace BhtTcpCom
       }
 
       movelen = 0;
-      x = 0;
-      fldcnt = RFInfo.FldCnt;
-      if (x < fldcnt)
+      for (x = 0; x < RFInfo.FldCnt; x++)
       {
-        FSz = RFInfo.Fld;
-        do
-        {
-          movelen += FSz[x];
-          x++;
-        } while (x < fldcnt);
+        movelen += RFInfo.Fld[x];
       }
       movelen += 2;
       x = 0;
@@ -793,11 +756,11 @@ namespace BhtTcpCom
           tmpcmd.Parameters.Clear();
           fldtop = 0;
           tmpcnt = 0;
-          for (cXt = 0; cXt < RFInfo.FldCnt; cXt++)
+          for (fld = 0; fld < RFInfo.FldCnt; fld++)
           {
             if (RFInfo.Index >= 0)
             {
-              fidx = CDat[RFInfo.Index].TableFld[cXt];
+              fidx = CDat[RFInfo.Index].TableFld[fld];
               if (fidx > -1 && fidx < 256)
               {
                 if (tmpcnt > 0)
@@ -805,7 +768,7 @@ namespace BhtTcpCom
                   strb.Append(",");
                 }
                 strb.Append("?");
-                tmpcmd.Parameters.AddWithValue("@p" + cXt, sjec.GetString(DatBuf, fldtop, RFInfo.Fld[cXt]).Trim());
+                tmpcmd.Parameters.AddWithValue("@p" + fld, sjec.GetString(DatBuf, fldtop, RFInfo.Fld[fld]).Trim());
                 tmpcnt = 1;
               }
             }
@@ -816,10 +779,10 @@ namespace BhtTcpCom
                 strb.Append(",");
               }
               strb.Append("?");
-              tmpcmd.Parameters.AddWithValue("@p" + cXt, sjec.GetString(DatBuf, fldtop, RFInfo.Fld[cXt]).Trim());
+              tmpcmd.Parameters.AddWithValue("@p" + fld, sjec.GetString(DatBuf, fldtop, RFInfo.Fld[fld]).Trim());
               tmpcnt = 1;
             }
-            fldtop += RFInfo.Fld[cXt];
+            fldtop += RFInfo.Fld[fld];
           }
           strb.Append(")");
           tmpcmd.CommandText = strb.ToString();
@@ -867,10 +830,7 @@ namespace BhtTcpCom
       int movelen, fldtop;
       string tmpBhtFile, tmpcmdtxt, tmpInsCmd;
       OleDbDataReader tmpdr = null;
-      int x, cXt;
-      int fldcnt;
-      short FSiz;
-      short[] FSz;
+      int x, fld;
       int SaveFileCnt;
 
       try
@@ -945,8 +905,7 @@ namespace BhtTcpCom
             strb.Append(",");
           }
           strb.Append("F" + (x + 1));
-          FSiz = RFInfo.Fld[x];
-          strb.Append(" char(" + FSiz + ")");
+          strb.Append(" char(" + RFInfo.Fld[x] + ")");
         }
         strb.Append(")");
         try
@@ -991,16 +950,9 @@ namespace BhtTcpCom
       }
 
       movelen = 0;
-      x = 0;
-      fldcnt = RFInfo.FldCnt;
-      if (x < fldcnt)
+      for (x = 0; x < RFInfo.FldCnt; x++)
       {
-        FSz = RFInfo.Fld;
-        do
-        {
-          movelen += FSz[x];
-          x++;
-        } while (x < fldcnt);
+        movelen += RFInfo.Fld[x];
       }
       movelen += 2;
       try
@@ -1015,15 +967,15 @@ namespace BhtTcpCom
           tmpcmd.Parameters.Clear();
           fldtop = 0;
           tmpcnt = 0;
-          for (cXt = 0; cXt < RFInfo.FldCnt; cXt++)
+          for (fld = 0; fld < RFInfo.FldCnt; fld++)
           {
             if (tmpcnt > 0)
             {
               strb.Append(",");
             }
             strb.Append("?");
-            tmpcmd.Parameters.AddWithValue("@p" + cXt, sjec.GetString(DatBuf, fldtop, RFInfo.Fld[cXt]).Trim());
-            fldtop += RFInfo.Fld[cXt];
+            tmpcmd.Parameters.AddWithValue("@p" + fld, sjec.GetString(DatBuf, fldtop, RFInfo.Fld[fld]).Trim());
+            fldtop += RFInfo.Fld[fld];
             tmpcnt = 1;
           }
           strb.Append(")");
@@ -1128,17 +1080,9 @@ namespace BhtTcpCom
     /// <summary>
     /// デストラクター
     /// </summary>
-    [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-    protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
-      if (disposing)
-      {
-        ss();
-      }
-      else
-      {
-        ss();
-      }
+      ReleaseAll();
     }
 
     /// <summary>
