@@ -25,8 +25,8 @@ namespace TcpClient
         private ManualResetEvent TcpClientEvent;
         private EventStat EvStat;
         private ThreadStart TdStart;
-        private string TcpCmdStr1;
-        private string TcpCmdStr2;
+        private string TcpCmdStr;
+        private string TrfnCmdStr;
         private StringBuilder CmdStrB;
         private StringBuilder FNameSb;
         private StringBuilder TmpFileSb;
@@ -60,8 +60,8 @@ namespace TcpClient
             DatSocket = soc;
             CsvMode = 0;
 
-            TcpCmdStr1 = "STOR,APPE,RETR,TRFN,TEST";
-            TcpCmdStr2 = "STOR,APPE";
+            TcpCmdStr = "STOR,APPE,RETR,TRFN,TEST";
+            TrfnCmdStr = "STOR,APPE";
             CmdStrB = new StringBuilder( 64 * 1024);
 
             FNameSb = new StringBuilder(256);
@@ -292,8 +292,7 @@ namespace TcpClient
 
         private int SendRes(int res)
         {
-            int  n = res;
-            Array.Copy(Encoding.UTF8.GetBytes(n.ToString("d4")), 0, TxBuf, 0, 4);
+            Array.Copy(Encoding.UTF8.GetBytes(res.ToString("d4")), 0, TxBuf, 0, 4);
             if(SendTxBuf(4) != 0)
             {
                 return 1003;
@@ -304,10 +303,9 @@ namespace TcpClient
             }
         }
 
-        private int GetRcvInfo1()
+        private int GetStorInfo()
         {
             HtNo = CmdStrB.ToString(4, 4);
-            int i;
             short s;
             string fname = CmdStrB.ToString(8, 14).Trim();
             BhtFile = fname;
@@ -356,9 +354,8 @@ namespace TcpClient
                 {
                     RecWidth = 0;                    
                 }
-                i = RecWidth * RecCount;
-                RcvLength = i;
-                if(i <= 0)
+                RcvLength = RecWidth * RecCount;
+                if(RcvLength <= 0)
                 {
                     return 1002;
                 }
@@ -373,12 +370,11 @@ namespace TcpClient
             }
         }
 
-        private int GetRcvInfo2()
+        private int GetRetrInfo()
         {
             StreamReader fsr = null;
             HtNo = CmdStrB.ToString(4, 4);
             int i;
-            int fields;
             int err;
             string fname = CmdStrB.ToString(8, 14).Trim();
             BhtFile = fname;
@@ -454,9 +450,8 @@ namespace TcpClient
             Stmp = TmpFileSb.ToString().Trim();
             char[] delimiterChars = { ' ' };
             string[] data = Stmp.Split(delimiterChars);
-            fields = (int)data.Length;
-            FldCount = fields;
-            if (fields >= 1 && fields <= 20)
+            FldCount = data.Length;
+            if (FldCount >= 1 && FldCount <= 20)
             {
                 RecWidth = 0;
                 try
@@ -525,7 +520,7 @@ namespace TcpClient
             }
         }
 
-        private int GetRcvInfo3()
+        private int GetTrfnInfo()
         {
             HtNo = CmdStrB.ToString(4, 4);
             BhtFile = "";
@@ -598,16 +593,16 @@ namespace TcpClient
             CmdStrB.Append(Encoding.UTF8.GetString(RxBuf));
             if (CmdStat == TcpCmd.CMD)
             {
-                ret = TcpCmdStr1.IndexOf(CmdStrB.ToString(0, 4));
+                ret = TcpCmdStr.IndexOf(CmdStrB.ToString(0, 4));
             }
             else
             {
-                ret = TcpCmdStr2.IndexOf(CmdStrB.ToString(0, 4));
+                ret = TrfnCmdStr.IndexOf(CmdStrB.ToString(0, 4));
             }
             switch (ret)
             {
                 case 0:
-                    err = GetRcvInfo1();
+                    err = GetStorInfo();
                     if (err != 0)
                     {
                         break;
@@ -616,7 +611,7 @@ namespace TcpClient
                     break;
 
                 case 5:
-                    err = GetRcvInfo1();
+                    err = GetStorInfo();
                     if (err != 0)
                     {
                         break;
@@ -625,7 +620,7 @@ namespace TcpClient
                     break;
 
                 case 10:
-                    err = GetRcvInfo2();
+                    err = GetRetrInfo();
                     if (err != 0)
                     {
                         break;
@@ -634,7 +629,7 @@ namespace TcpClient
                     break;
 
                 case 15:
-                    err = GetRcvInfo3();
+                    err = GetTrfnInfo();
                     if(err != 0)
                     {
                         break;
@@ -668,13 +663,11 @@ namespace TcpClient
         {
             int err = -1;
             int i;
-            int s = SetCount;
-            if (s < 1)
+            if (SetCount < 1)
             {
                 return -1;
             }
-            err =  -1;
-            for(i=0; i<s; i++)
+            for(i=0; i<SetCount; i++)
             {
                 if(CDat[i].BhtFName == BhtFile)
                 {
@@ -693,7 +686,6 @@ namespace TcpClient
             {
                 TmpFileSb.Append("\\");
             }
-            int m;
             int idx;
             int pos, len, last, dpos;
             TmpFileSb.AppendFormat("Tmp{0:D7}{1:D2}.txt", TmpFSN1, ++TmpFSN2);
@@ -723,15 +715,14 @@ namespace TcpClient
                 }
                 Array.Copy(RxBuf, 0, TmpBuf0, t, RxBytes);
                 t = RxBytes + t;
-                m = RecWidth;
-                if (t >= m)
+                if (t >= RecWidth)
                 {
                     idx = 0;
-                    while (t >= m)
+                    while (t >= RecWidth)
                     {
                         if (err != 0)
                             break;
-                        Array.Copy(TmpBuf0, idx, TmpBuf1, 0, m);
+                        Array.Copy(TmpBuf0, idx, TmpBuf1, 0, RecWidth);
 
                         if (SaveType == 1)
                         {
@@ -819,10 +810,9 @@ namespace TcpClient
                             }
                         }
 
-                        m = RecWidth;
-                        rcnt = m + rcnt;
-                        t = t - m;
-                        idx = m + idx;
+                        rcnt = RecWidth + rcnt;
+                        t = t - RecWidth;
+                        idx = RecWidth + idx;
                     }
                     if (err == 0)
                     {
@@ -842,10 +832,10 @@ namespace TcpClient
         {
             int ret, i, j, x, idx;
             int n = 0;
-            byte[] Smpbuf;
+            byte[] LineBuf;
             int fill;
             StreamReader fsr = null;
-            short data;
+            short len;
             string ReadLin=null;
             TmpFileSb.Length = 0;
             TmpFileSb.Append("1000");
@@ -853,12 +843,12 @@ namespace TcpClient
             TmpFileSb.Append(FldCount.ToString("d2"));
             for(i=0; i<FldCount; i++)
             {
-               data = Fld[i];
-               TmpFileSb.Append(data.ToString("d4"));
+               len = Fld[i];
+               TmpFileSb.Append(len.ToString("d4"));
             }
-            Smpbuf = sjec.GetBytes(TmpFileSb.ToString());
+            LineBuf = sjec.GetBytes(TmpFileSb.ToString());
             x = FldCount * 4 + 14;
-            Array.Copy(Smpbuf, 0, TxBuf, 0, x);
+            Array.Copy(LineBuf, 0, TxBuf, 0, x);
             if (SendTxBuf(256) > 0)
             {
                 return 9507;
@@ -895,21 +885,21 @@ namespace TcpClient
                     ret = 9013;
                     break;
                 }
-                Smpbuf = sjec.GetBytes(ReadLin);
+                LineBuf = sjec.GetBytes(ReadLin);
                 if (CsvMode == 1)
                 {
                     x = 0;
                     idx = 0;
                    for (i = 0; i < FldCount; i++)
                    {
-                       if (x < Smpbuf.Length && Smpbuf[x] == 34)
+                       if (x < LineBuf.Length && LineBuf[x] == 34)
                        {
                            x = x + 1;
                        }
-                       j = Array.IndexOf(Smpbuf, (byte)delimitersep, x);
+                       j = Array.IndexOf(LineBuf, (byte)delimitersep, x);
                        if (j > 0)
                        {
-                            if (Smpbuf[j-1] == 34)
+                            if (LineBuf[j-1] == 34)
                             {
                                 n = 1;
                             }
@@ -920,29 +910,29 @@ namespace TcpClient
                         } 
                         else
                         {
-                            n = (Smpbuf.Length > 0 && Smpbuf[Smpbuf.Length - 1] == 34) ? 1 : 0;
+                            n = (LineBuf.Length > 0 && LineBuf[LineBuf.Length - 1] == 34) ? 1 : 0;
                         }
                         if( j >= x)
                         {
-                           data = (short)(j - n - x);
+                           len = (short)(j - n - x);
                         }
                         else
                         {
-                           data = (short)(Smpbuf.Length - n - x);
+                           len = (short)(LineBuf.Length - n - x);
                         }
-                        if (data < 1)
+                        if (len < 1)
                         {
                             ret = 9012;
                             break;
                         }
-                        if (data > Fld[i])
+                        if (len > Fld[i])
                         {
-                            data =  Fld[i];
+                            len =  Fld[i];
                         }
-                        Array.Copy(Smpbuf, x, TmpBuf0, fill + idx, data);
-                        if (data < Fld[i])
+                        Array.Copy(LineBuf, x, TmpBuf0, fill + idx, len);
+                        if (len < Fld[i])
                         {
-                            for (int k = data; k < Fld[i]; k++)
+                            for (int k = len; k < Fld[i]; k++)
                             {
                                 TmpBuf0[fill + idx + k] = (byte)0x20;
                             }
@@ -957,13 +947,12 @@ namespace TcpClient
                }
                else
                {
-                   j = RecWidth;
-                   if (Smpbuf.Length != j)
+                   if (LineBuf.Length != RecWidth)
                    {
                        ret = 9507;
                        break;
                    }
-                   Array.Copy(Smpbuf, 0, TmpBuf0, fill, j);
+                   Array.Copy(LineBuf, 0, TmpBuf0, fill, RecWidth);
                }
                fill = RecWidth + fill;
                if(fill >= 8000)
@@ -974,9 +963,7 @@ namespace TcpClient
                        fill = fill - 8000;
                        if (fill > 0)
                        {
-                           i = 8000;
-                           j = fill; 
-                           Array.Copy(TmpBuf0, i, TmpBuf0, 0, j);
+                           Array.Copy(TmpBuf0, 8000, TmpBuf0, 0, fill);
                        }
                        ret = SendTxBuf(8000);
                        if(ret != 0)
@@ -1116,10 +1103,7 @@ namespace TcpClient
             {
             }
             DatSocket.Close();
-            if (DatSocket != null)
-            {
-                DatSocket.Dispose();
-            }
+            DatSocket.Dispose();
             DatSocket = null;
             BtComm.SocketQueSmp.WaitOne();
             BtComm.WaitSocketQue.Enqueue(ComNo);
