@@ -90,7 +90,7 @@ namespace BhtTcpCom
 
 		private ComboBox 保存文字ｺｰﾄﾞCB;
 
-		public MainForm(int S)
+		public MainForm(int start)
 		{
 			bool flag = true;
 			try
@@ -100,7 +100,7 @@ namespace BhtTcpCom
 				SetCount = 0;
 				CDat = new CommitData.CommitDat[20];
 				dbcn = new OleDbConnection();
-				Start = S;
+				Start = start;
 				flag = false;
 			}
 			finally
@@ -114,10 +114,9 @@ namespace BhtTcpCom
 
 		private void DisposeComponents()
 		{
-			System.ComponentModel.IContainer container = components;
-			if (container != null)
+			if (components != null)
 			{
-				container.Dispose();
+				components.Dispose();
 			}
 		}
 
@@ -149,57 +148,45 @@ namespace BhtTcpCom
 			保存文字ｺｰﾄﾞCB = new global::System.Windows.Forms.ComboBox();
 			SuspendLayout();
 			EndBtn.Cursor = global::System.Windows.Forms.Cursors.Hand;
-			global::System.Drawing.Point location = new global::System.Drawing.Point(255, 125);
-			EndBtn.Location = location;
+			EndBtn.Location = new global::System.Drawing.Point(255, 125);
 			EndBtn.Name = "EndBtn";
-			global::System.Drawing.Size size = new global::System.Drawing.Size(55, 24);
-			EndBtn.Size = size;
+			EndBtn.Size = new global::System.Drawing.Size(55, 24);
 			EndBtn.TabIndex = 2;
 			EndBtn.Text = "終了";
 			EndBtn.UseVisualStyleBackColor = true;
 			EndBtn.Click += new global::System.EventHandler(EndBtn_Click);
 			StartBtn.Cursor = global::System.Windows.Forms.Cursors.Hand;
-			global::System.Drawing.Point location2 = new global::System.Drawing.Point(5, 125);
-			StartBtn.Location = location2;
+			StartBtn.Location = new global::System.Drawing.Point(5, 125);
 			StartBtn.Name = "StartBtn";
-			global::System.Drawing.Size size2 = new global::System.Drawing.Size(55, 24);
-			StartBtn.Size = size2;
+			StartBtn.Size = new global::System.Drawing.Size(55, 24);
 			StartBtn.TabIndex = 0;
 			StartBtn.Text = "スタート";
 			StartBtn.UseVisualStyleBackColor = true;
 			StartBtn.Click += new global::System.EventHandler(StartBtn_Click);
 			label1.AutoSize = true;
-			global::System.Drawing.Point location3 = new global::System.Drawing.Point(6, 8);
-			label1.Location = location3;
+			label1.Location = new global::System.Drawing.Point(6, 8);
 			label1.Name = "label1";
-			global::System.Drawing.Size size3 = new global::System.Drawing.Size(53, 12);
-			label1.Size = size3;
+			label1.Size = new global::System.Drawing.Size(53, 12);
 			label1.TabIndex = 11;
 			label1.Text = "ＩＰアドレス";
 			label2.AutoSize = true;
-			global::System.Drawing.Point location4 = new global::System.Drawing.Point(206, 8);
-			label2.Location = location4;
+			label2.Location = new global::System.Drawing.Point(206, 8);
 			label2.Name = "label2";
-			global::System.Drawing.Size size4 = new global::System.Drawing.Size(57, 12);
-			label2.Size = size4;
+			label2.Size = new global::System.Drawing.Size(57, 12);
 			label2.TabIndex = 12;
 			label2.Text = "ポート番号";
 			PortTB.ImeMode = global::System.Windows.Forms.ImeMode.Disable;
-			global::System.Drawing.Point location5 = new global::System.Drawing.Point(265, 4);
-			PortTB.Location = location5;
+			PortTB.Location = new global::System.Drawing.Point(265, 4);
 			PortTB.Name = "PortTB";
 			PortTB.RightToLeft = global::System.Windows.Forms.RightToLeft.Yes;
-			global::System.Drawing.Size size5 = new global::System.Drawing.Size(47, 19);
-			PortTB.Size = size5;
+			PortTB.Size = new global::System.Drawing.Size(47, 19);
 			PortTB.TabIndex = 4;
 			PortTB.Text = "20000";
 			StopBtn.Cursor = global::System.Windows.Forms.Cursors.Hand;
 			StopBtn.Enabled = false;
-			global::System.Drawing.Point location6 = new global::System.Drawing.Point(66, 125);
-			StopBtn.Location = location6;
+			StopBtn.Location = new global::System.Drawing.Point(66, 125);
 			StopBtn.Name = "StopBtn";
-			global::System.Drawing.Size size6 = new global::System.Drawing.Size(55, 24);
-			StopBtn.Size = size6;
+			StopBtn.Size = new global::System.Drawing.Size(55, 24);
 			StopBtn.TabIndex = 1;
 			StopBtn.Text = "ストップ";
 			StopBtn.UseVisualStyleBackColor = true;
@@ -208,34 +195,26 @@ namespace BhtTcpCom
 			IpAdrCB.Font = new global::System.Drawing.Font("ＭＳ ゴシック", 9f, global::System.Drawing.FontStyle.Regular, global::System.Drawing.GraphicsUnit.Point, 128);
 			IpAdrCB.FormattingEnabled = true;
 			IpAdrCB.ImeMode = global::System.Windows.Forms.ImeMode.Disable;
-			global::System.Drawing.Point location7 = new global::System.Drawing.Point(82, 4);
-			IpAdrCB.Location = location7;
+			IpAdrCB.Location = new global::System.Drawing.Point(82, 4);
 			IpAdrCB.Name = "IpAdrCB";
-			global::System.Drawing.Size size7 = new global::System.Drawing.Size(120, 20);
-			IpAdrCB.Size = size7;
+			IpAdrCB.Size = new global::System.Drawing.Size(120, 20);
 			IpAdrCB.TabIndex = 3;
 			IpAdrCB.KeyPress += new global::System.Windows.Forms.KeyPressEventHandler(IpAdrCB_KeyPress);
-			global::System.Drawing.Point location8 = new global::System.Drawing.Point(4, 56);
-			DSlabel.Location = location8;
+			DSlabel.Location = new global::System.Drawing.Point(4, 56);
 			DSlabel.Name = "DSlabel";
-			global::System.Drawing.Size size8 = new global::System.Drawing.Size(78, 12);
-			DSlabel.Size = size8;
+			DSlabel.Size = new global::System.Drawing.Size(78, 12);
 			DSlabel.TabIndex = 14;
 			DSlabel.Text = "保存ﾌｫﾙﾀﾞ-";
 			SaveFolderTB.ImeMode = global::System.Windows.Forms.ImeMode.NoControl;
-			global::System.Drawing.Point location9 = new global::System.Drawing.Point(82, 52);
-			SaveFolderTB.Location = location9;
+			SaveFolderTB.Location = new global::System.Drawing.Point(82, 52);
 			SaveFolderTB.Name = "SaveFolderTB";
 			SaveFolderTB.RightToLeft = global::System.Windows.Forms.RightToLeft.No;
-			global::System.Drawing.Size size9 = new global::System.Drawing.Size(184, 19);
-			SaveFolderTB.Size = size9;
+			SaveFolderTB.Size = new global::System.Drawing.Size(184, 19);
 			SaveFolderTB.TabIndex = 7;
 			SFolderBtn.Cursor = global::System.Windows.Forms.Cursors.Hand;
-			global::System.Drawing.Point location10 = new global::System.Drawing.Point(272, 50);
-			SFolderBtn.Location = location10;
+			SFolderBtn.Location = new global::System.Drawing.Point(272, 50);
 			SFolderBtn.Name = "SFolderBtn";
-			global::System.Drawing.Size size10 = new global::System.Drawing.Size(40, 20);
-			SFolderBtn.Size = size10;
+			SFolderBtn.Size = new global::System.Drawing.Size(40, 20);
 			SFolderBtn.TabIndex = 8;
 			SFolderBtn.Text = "参照";
 			SFolderBtn.UseVisualStyleBackColor = true;
@@ -246,97 +225,78 @@ namespace BhtTcpCom
 			SaveTypeCB.Cursor = global::System.Windows.Forms.Cursors.Hand;
 			SaveTypeCB.FormattingEnabled = true;
 			SaveTypeCB.ImeMode = global::System.Windows.Forms.ImeMode.Disable;
-			object[] items = new object[4]
+			SaveTypeCB.Items.AddRange(new object[]
 			{
 				"固定長データ",
 				"カンマ区切りデータ",
 				"ｶﾝﾏ区切り(項目ﾃﾞｰﾀを\"で括る)",
 				"Accessテーブル"
-			};
-			SaveTypeCB.Items.AddRange(items);
-			global::System.Drawing.Point location11 = new global::System.Drawing.Point(82, 28);
-			SaveTypeCB.Location = location11;
+			});
+			SaveTypeCB.Location = new global::System.Drawing.Point(82, 28);
 			SaveTypeCB.Name = "SaveTypeCB";
-			global::System.Drawing.Size size11 = new global::System.Drawing.Size(181, 20);
-			SaveTypeCB.Size = size11;
+			SaveTypeCB.Size = new global::System.Drawing.Size(181, 20);
 			SaveTypeCB.TabIndex = 5;
 			SaveTypeCB.SelectedIndexChanged += new global::System.EventHandler(SaveTypeCB_SelectedIndexChanged);
 			SaveTypeCB.KeyPress += new global::System.Windows.Forms.KeyPressEventHandler(IpAdrCB_KeyPress);
 			label4.AllowDrop = true;
-			global::System.Drawing.Point location12 = new global::System.Drawing.Point(4, 32);
-			label4.Location = location12;
+			label4.Location = new global::System.Drawing.Point(4, 32);
 			label4.Name = "label4";
-			global::System.Drawing.Size size12 = new global::System.Drawing.Size(78, 16);
-			label4.Size = size12;
+			label4.Size = new global::System.Drawing.Size(78, 16);
 			label4.TabIndex = 13;
 			label4.Text = "保存ﾃﾞｰﾀ形式";
 			timer2.Tick += new global::System.EventHandler(timer2_Tick);
 			openFileDialog1.Filter = "Accessテータ|*.mdb;*.mde;*.accdb";
 			WorkFolderTB.ImeMode = global::System.Windows.Forms.ImeMode.NoControl;
-			global::System.Drawing.Point location13 = new global::System.Drawing.Point(82, 100);
-			WorkFolderTB.Location = location13;
+			WorkFolderTB.Location = new global::System.Drawing.Point(82, 100);
 			WorkFolderTB.Name = "WorkFolderTB";
 			WorkFolderTB.RightToLeft = global::System.Windows.Forms.RightToLeft.No;
-			global::System.Drawing.Size size13 = new global::System.Drawing.Size(184, 19);
-			WorkFolderTB.Size = size13;
+			WorkFolderTB.Size = new global::System.Drawing.Size(184, 19);
 			WorkFolderTB.TabIndex = 9;
 			WFolderBtn.Cursor = global::System.Windows.Forms.Cursors.Hand;
-			global::System.Drawing.Point location14 = new global::System.Drawing.Point(272, 100);
-			WFolderBtn.Location = location14;
+			WFolderBtn.Location = new global::System.Drawing.Point(272, 100);
 			WFolderBtn.Name = "WFolderBtn";
-			global::System.Drawing.Size size14 = new global::System.Drawing.Size(40, 20);
-			WFolderBtn.Size = size14;
+			WFolderBtn.Size = new global::System.Drawing.Size(40, 20);
 			WFolderBtn.TabIndex = 10;
 			WFolderBtn.Text = "参照";
 			WFolderBtn.UseVisualStyleBackColor = true;
 			WFolderBtn.Click += new global::System.EventHandler(WFolderBtn_Click);
-			global::System.Drawing.Point location15 = new global::System.Drawing.Point(4, 104);
-			label3.Location = location15;
+			label3.Location = new global::System.Drawing.Point(4, 104);
 			label3.Name = "label3";
-			global::System.Drawing.Size size15 = new global::System.Drawing.Size(78, 12);
-			label3.Size = size15;
+			label3.Size = new global::System.Drawing.Size(78, 12);
 			label3.TabIndex = 15;
 			label3.Text = "作業ﾌｫﾙﾀﾞｰ";
 			DbSetBtn.Cursor = global::System.Windows.Forms.Cursors.Hand;
-			global::System.Drawing.Point location16 = new global::System.Drawing.Point(272, 26);
-			DbSetBtn.Location = location16;
+			DbSetBtn.Location = new global::System.Drawing.Point(272, 26);
 			DbSetBtn.Name = "DbSetBtn";
-			global::System.Drawing.Size size16 = new global::System.Drawing.Size(40, 20);
-			DbSetBtn.Size = size16;
+			DbSetBtn.Size = new global::System.Drawing.Size(40, 20);
 			DbSetBtn.TabIndex = 6;
 			DbSetBtn.Text = "設定";
 			DbSetBtn.UseVisualStyleBackColor = true;
 			DbSetBtn.Visible = false;
 			DbSetBtn.Click += new global::System.EventHandler(DbSetBtn_Click);
 			openFileDialog2.Filter = "Excelデータ|*.xls;*.xlsx";
-			global::System.Drawing.Point location17 = new global::System.Drawing.Point(4, 80);
-			保存文字ｺｰﾄﾞLB.Location = location17;
+			保存文字ｺｰﾄﾞLB.Location = new global::System.Drawing.Point(4, 80);
 			保存文字ｺｰﾄﾞLB.Name = "保存文字ｺｰﾄﾞLB";
-			global::System.Drawing.Size size17 = new global::System.Drawing.Size(78, 12);
-			保存文字ｺｰﾄﾞLB.Size = size17;
+			保存文字ｺｰﾄﾞLB.Size = new global::System.Drawing.Size(78, 12);
 			保存文字ｺｰﾄﾞLB.TabIndex = 16;
 			保存文字ｺｰﾄﾞLB.Text = "保存文字コ＾ド";
 			保存文字ｺｰﾄﾞCB.Cursor = global::System.Windows.Forms.Cursors.Hand;
 			保存文字ｺｰﾄﾞCB.FormattingEnabled = true;
 			保存文字ｺｰﾄﾞCB.ImeMode = global::System.Windows.Forms.ImeMode.Disable;
-			object[] items2 = new object[4]
+			保存文字ｺｰﾄﾞCB.Items.AddRange(new object[]
 			{
 				"シフトJIS",
 				"UTF-8",
 				"UTF-16(Unicode)",
 				"IBM290(EBCDIC)"
-			};
-			保存文字ｺｰﾄﾞCB.Items.AddRange(items2);
-			global::System.Drawing.Point location18 = new global::System.Drawing.Point(82, 76);
-			保存文字ｺｰﾄﾞCB.Location = location18;
+			});
+			保存文字ｺｰﾄﾞCB.Location = new global::System.Drawing.Point(82, 76);
 			保存文字ｺｰﾄﾞCB.Name = "保存文字ｺｰﾄﾞCB";
-			global::System.Drawing.Size size18 = new global::System.Drawing.Size(100, 20);
-			保存文字ｺｰﾄﾞCB.Size = size18;
+			保存文字ｺｰﾄﾞCB.Size = new global::System.Drawing.Size(100, 20);
 			保存文字ｺｰﾄﾞCB.TabIndex = 17;
 			AutoScaleMode = global::System.Windows.Forms.AutoScaleMode.None;
 			base.AutoSize = true;
-			global::System.Drawing.Size clientSize = new global::System.Drawing.Size(317, 156);
-			base.ClientSize = clientSize;
+			base.ClientSize = new global::System.Drawing.Size(317, 156);
 			Controls.Add(保存文字ｺｰﾄﾞCB);
 			Controls.Add(保存文字ｺｰﾄﾞLB);
 			Controls.Add(DbSetBtn);
@@ -358,8 +318,7 @@ namespace BhtTcpCom
 			FormBorderStyle = global::System.Windows.Forms.FormBorderStyle.FixedToolWindow;
 			ImeMode = global::System.Windows.Forms.ImeMode.On;
 			MaximizeBox = false;
-			global::System.Drawing.Size minimumSize = new global::System.Drawing.Size(100, 100);
-			base.MinimumSize = minimumSize;
+			base.MinimumSize = new global::System.Drawing.Size(100, 100);
 			base.Name = "MainForm";
 			ShowIcon = false;
 			StartPosition = global::System.Windows.Forms.FormStartPosition.Manual;
@@ -375,41 +334,27 @@ namespace BhtTcpCom
 		{
 			SetFlag = false;
 			OldSaveType = 0;
-			global::System.Net.IPHostEntry hostEntry = System.Net.Dns.GetHostByName(System.Net.Dns.GetHostName());
-			IpEntry = hostEntry;
-			if (hostEntry.AddressList.Length > 0)
+			IpEntry = System.Net.Dns.GetHostByName(System.Net.Dns.GetHostName());
+			for (int i = 0; i < IpEntry.AddressList.Length; i++)
 			{
-				int first = 0;
-				int last = IpEntry.AddressList.Length - 1;
-				int i = first;
-				if (i <= last)
-				{
-					do
-					{
-						IpAdrCB.Items.Add(IpEntry.AddressList[i].ToString());
-						i = checked(i + 1);
-					}
-					while (i != last + 1);
-				}
+				IpAdrCB.Items.Add(IpEntry.AddressList[i].ToString());
 			}
 			IpAdrCB.SelectedIndex = 0;
 			SaveTypeCB.SelectedIndex = 0;
 			BhtTcpComCSubKey = "Software\\Computer Assist\\BhtTcpCom";
-			int posX = default(int);
-			int posY = default(int);
+			int posX = 0;
+			int posY = 0;
 			try
 			{
-				Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(BhtTcpComCSubKey, writable: true);
-				rkey = key;
-				if (key != null)
+				rkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(BhtTcpComCSubKey, writable: true);
+				if (rkey != null)
 				{
 					try
 					{
 						posX = (int)rkey.GetValue("DspX", 1);
 						posY = (int)rkey.GetValue("DspY", 1);
 						PortTB.Text = (string)rkey.GetValue("Port", "20000");
-						int saveType = 0;
-						saveType = (int)rkey.GetValue("SaveType", 0);
+						int saveType = (int)rkey.GetValue("SaveType", 0);
 						if (saveType < 0 || saveType > 4)
 						{
 							saveType = 0;
@@ -474,9 +419,7 @@ namespace BhtTcpCom
 			}
 			if (string.IsNullOrEmpty(TmpCdfFile))
 			{
-				string tempFileName = System.IO.Path.GetTempPath();
-				TmpCdfFile = tempFileName;
-				TmpCdfFile = System.IO.Path.GetDirectoryName(tempFileName) + "\\TmpBhtCommitData.cdf";
+				TmpCdfFile = System.IO.Path.GetDirectoryName(System.IO.Path.GetTempPath()) + "\\TmpBhtCommitData.cdf";
 			}
 			if (SaveTypeCB.SelectedIndex == 3)
 			{
@@ -537,10 +480,8 @@ namespace BhtTcpCom
 			}
 			if (rkey != null)
 			{
-				global::System.Drawing.Point location = Location;
-				rkey.SetValue("DspX", location.X, Microsoft.Win32.RegistryValueKind.DWord);
-				location = Location;
-				rkey.SetValue("DspY", location.Y, Microsoft.Win32.RegistryValueKind.DWord);
+				rkey.SetValue("DspX", Location.X, Microsoft.Win32.RegistryValueKind.DWord);
+				rkey.SetValue("DspY", Location.Y, Microsoft.Win32.RegistryValueKind.DWord);
 				rkey.SetValue("Port", PortTB.Text, Microsoft.Win32.RegistryValueKind.String);
 				rkey.SetValue("SaveType", SaveTypeCB.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
 				rkey.SetValue("SaveFolder", SaveFolderTB.Text, Microsoft.Win32.RegistryValueKind.String);
@@ -758,9 +699,8 @@ namespace BhtTcpCom
 				null,
 				"TABLE"
 			};
-			global::System.Data.DataTable oleDbSchemaTable = dbcn.GetOleDbSchemaTable(global::System.Data.OleDb.OleDbSchemaGuid.Tables, restrictions);
-			dt = oleDbSchemaTable;
-			if (oleDbSchemaTable.Rows.Count < 1)
+			dt = dbcn.GetOleDbSchemaTable(global::System.Data.OleDb.OleDbSchemaGuid.Tables, restrictions);
+			if (dt.Rows.Count < 1)
 			{
 				dbcn.Close();
 				System.Windows.Forms.MessageBox.Show("保存データソースにテーブルがありません", Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -817,10 +757,9 @@ namespace BhtTcpCom
 			}
 		}
 
-		[global::System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-		protected override void Dispose(bool e)
+		protected override void Dispose(bool disposing)
 		{
-			if (e)
+			if (disposing)
 			{
 				try
 				{
