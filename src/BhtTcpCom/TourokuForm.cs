@@ -24,7 +24,7 @@ namespace BhtTcpCom
         CommitDat[] SetDat;               // 対応テーブルデータ配列
         CommitDat EditData;               // 編集データ
         int index;                        // 設定中のインデックス
-        int Top = 0;
+        int TopFld = 0;                   // 表示中の先頭フィールド
         //
         public TourokuForm(OleDbConnection cn, DataTable t, CommitData.CommitDat[] SD, CommitData.CommitDat ed,int i)
         {
@@ -98,7 +98,7 @@ namespace BhtTcpCom
             {
                 this.SetBtn.Text = "変更";
             }
-            Top = 0;
+            TopFld = 0;
             DspEdit();                                // 編集データ表示
         }
         //
@@ -222,11 +222,11 @@ namespace BhtTcpCom
                 {
                     TFCB[k].Items.Add(reader.GetName(i));
                 }
-                if (EditData.TableFld[Top + k] >= cols)
+                if (EditData.TableFld[TopFld + k] >= cols)
                 {
-                    EditData.TableFld[Top + k] = (short)(cols - 1);
+                    EditData.TableFld[TopFld + k] = (short)(cols - 1);
                 }
-                TFCB[k].SelectedIndex = EditData.TableFld[Top + k] + 1;
+                TFCB[k].SelectedIndex = EditData.TableFld[TopFld + k] + 1;
             }
             reader.Close();
             ChangeFlag = true;
@@ -237,8 +237,6 @@ namespace BhtTcpCom
         //
         private void DspEdit()
         {
-            short[] sp;
-
             if (ModeCB.SelectedIndex > (int)MODE.IN)
             {
                 this.BFieldLabel.Text = "ＢＨＴフィールド\n No      桁数";
@@ -247,31 +245,30 @@ namespace BhtTcpCom
             {
                 this.BFieldLabel.Text = "ＢＨＴフィールド\n No";
             }
-            CommitDat ed = EditData;
             int i;
-            int k = ed.BhtFldCount;
+            int k = EditData.BhtFldCount;
             if (k > 10)
             {
-                if ((k - Top) < 10)
+                if ((k - TopFld) < 10)
                 {
-                    Top = k - 10;
+                    TopFld = k - 10;
                 }
             }
             else
             {
-                Top = 0;
+                TopFld = 0;
             }
 
             SetFlag = true;
-            for (i = 0; i < ed.BhtFldCount; i++)
+            for (i = 0; i < EditData.BhtFldCount; i++)
             {
                 if(10 <= i) break;
                 BFLabel[i].Visible = true;
-                BFLabel[i].Text = (i + Top + 1).ToString();
+                BFLabel[i].Text = (i + TopFld + 1).ToString();
                 if (ModeCB.SelectedIndex > (int)MODE.IN)
                 {
                     BFTB[i].Visible = true;
-                    short wlen = EditData.BhtFldLen[Top + i];
+                    short wlen = EditData.BhtFldLen[TopFld + i];
                     BFTB[i].Text = wlen.ToString();
                 }
                 else
@@ -279,16 +276,15 @@ namespace BhtTcpCom
                     BFTB[i].Visible = false;
                 }
                 TFCB[i].Visible = true;
-                sp = EditData.TableFld;
-                if(sp[Top + i] < 0)
+                if(EditData.TableFld[TopFld + i] < 0)
                 {
-                    sp[Top + i] = (short)(-1);
+                    EditData.TableFld[TopFld + i] = -1;
                 }
-                if (EditData.TableFld[Top + i] >= TFCB[i].Items.Count - 1)
+                if (EditData.TableFld[TopFld + i] >= TFCB[i].Items.Count - 1)
                 {
-                    EditData.TableFld[Top + i] = (short)(TFCB[i].Items.Count - 2);
+                    EditData.TableFld[TopFld + i] = (short)(TFCB[i].Items.Count - 2);
                 }
-                TFCB[i].SelectedIndex = EditData.TableFld[Top + i] + 1;
+                TFCB[i].SelectedIndex = EditData.TableFld[TopFld + i] + 1;
             }
             int icount;
             icount = EditData.BhtFldCount;
@@ -301,7 +297,7 @@ namespace BhtTcpCom
                     TFCB[i].Visible = false;
                 }
             }
-            if (Top > 0)
+            if (TopFld > 0)
             {
                 this.UpBtn.Enabled = true;
             }
@@ -309,7 +305,7 @@ namespace BhtTcpCom
             {
                 this.UpBtn.Enabled = false;
             }
-            if ((EditData.BhtFldCount - Top) > 10)
+            if ((EditData.BhtFldCount - TopFld) > 10)
             {
                 this.DownBtn.Enabled = true;
             }
@@ -372,9 +368,9 @@ namespace BhtTcpCom
                                 {
                                     this.BFTB[i + 1].Focus();
                                 }
-                                else if ((EditData.BhtFldCount - Top) > 10)
+                                else if ((EditData.BhtFldCount - TopFld) > 10)
                                 {
-                                    Top = Top + 1;
+                                    TopFld = TopFld + 1;
                                     this.DspEdit();
                                     this.BFTB[i].Focus();
                                 }
@@ -396,9 +392,9 @@ namespace BhtTcpCom
                                         this.TFCB[i + 1].Focus();
                                     }
                                 }
-                                else if ((EditData.BhtFldCount - Top) > 10)
+                                else if ((EditData.BhtFldCount - TopFld) > 10)
                                 {
-                                    Top = Top + 1;
+                                    TopFld = TopFld + 1;
                                     this.DspEdit();
                                     if (ModeCB.SelectedIndex > (int)MODE.IN)
                                     {
@@ -655,7 +651,7 @@ namespace BhtTcpCom
                 {
                     if (((TextBox)sender) == BFTB[i])
                     {
-                        EditData.BhtFldLen[Top + i] = (short)p;
+                        EditData.BhtFldLen[TopFld + i] = (short)p;
                         break;
                     }
                 }
@@ -676,7 +672,7 @@ namespace BhtTcpCom
                 {
                     if (((ComboBox)sender) == TFCB[i])
                     {
-                        EditData.TableFld[Top + i] = (short)(((ComboBox)sender).SelectedIndex - 1);
+                        EditData.TableFld[TopFld + i] = (short)(((ComboBox)sender).SelectedIndex - 1);
                         break;
                     }
                 }
@@ -688,14 +684,12 @@ namespace BhtTcpCom
         //
         private void UpBtn_Click(object sender, EventArgs e)
         {
-            ushort x;
             int ic = EditData.BhtFldCount;
             if (ic < 11) return;
 
-            x = (ushort)this.Top;
-            if (0 < x)
+            if (0 < TopFld)
             {
-                this.Top = x - 1;
+                TopFld = TopFld - 1;
                 DspEdit();
             }
             return;
@@ -705,16 +699,14 @@ namespace BhtTcpCom
         //
         private void DownBtn_Click(object sender, EventArgs e)
         {
-            int wx;
             int icount;
 
             icount = EditData.BhtFldCount;
             if (icount < 11) return;
 
-            wx = this.Top;
-            if((icount - wx) > 10)
+            if((icount - TopFld) > 10)
             {
-                this.Top = wx + 1;
+                TopFld = TopFld + 1;
                 DspEdit();
             }
         }
