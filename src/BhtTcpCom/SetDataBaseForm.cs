@@ -351,10 +351,10 @@ namespace BhtTcpCom
 
             switch (DspDat.Mode)
             {
-                case 1:
+                case (int)CommitData.MODE.OUT:
                     ListItem.SubItems.Add("<<--");
                     break;
-                case 2:
+                case (int)CommitData.MODE.INOUT:
                     ListItem.SubItems.Add("<<-->>");
                     break;
                 default:
@@ -429,12 +429,11 @@ namespace BhtTcpCom
                 dat.Mode = CDat[index].Mode;
                 dat.TableName = CDat[index].TableName;
                 dat.BhtFName = CDat[index].BhtFName;
-                short RecCount = CDat[index].BhtFldCount;
-                dat.BhtFldCount = RecCount;
+                dat.BhtFldCount = CDat[index].BhtFldCount;
 
                 for (int j = 0; j < dat.BhtFldCount; ++j)
                 {
-                    if (dat.Mode > 0)
+                    if (dat.Mode > (int)CommitData.MODE.IN)
                     {
                         dat.BhtFldLen[j] = CDat[index].BhtFldLen[j];
                     }
